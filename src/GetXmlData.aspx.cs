@@ -166,17 +166,14 @@ namespace NorlaDor
                             }
                         }
 
-                        // Column 9 is the template cultures and 7 the consumer cultures, so these
-                        // names are swapped relative to the query aliases; the check below reads
-                        // them by these names.
-                        var availableCulturesOnConsumer = ((row.ItemArray[9] != DBNull.Value)
-                                                                 ? (string)row.ItemArray[9]
+                        var availableCulturesOnConsumer = ((row.ItemArray[7] != DBNull.Value)
+                                                                 ? (string)row.ItemArray[7]
                                                                  : string.Empty);
                         var availableCuturesOnSubscription = ((row.ItemArray[8] != DBNull.Value)
                                                                      ? (string)row.ItemArray[8]
                                                                      : string.Empty);
-                        var availableCultureOnTemplate = ((row.ItemArray[7] != DBNull.Value)
-                                                                 ? (string)row.ItemArray[7]
+                        var availableCultureOnTemplate = ((row.ItemArray[9] != DBNull.Value)
+                                                                 ? (string)row.ItemArray[9]
                                                                  : string.Empty);
 
 

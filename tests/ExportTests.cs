@@ -68,7 +68,18 @@ namespace NorlaDor.Tests
             Assert.Equal("Søknad om byggetillatelse", (string)Service("301_" + T1).Element("title"));
             Assert.Equal("Søknad om barnehageplass", (string)Service("301_" + T2).Element("title"));
             Assert.Equal("Renovasjon", (string)Service("1201_" + T3).Element("title"));
+        }
+
+        [Fact]
+        public void English_needs_it_on_the_consumer_and_the_subscription_or_template()
+        {
             Assert.Equal("Building permit application", (string)Service("301_" + T1).Element("english").Element("title"));
+            // Consumer no;en, subscription en, template no.
+            var english = Service("301_" + T2).Element("english");
+            Assert.Equal("Kindergarten place application", (string)english.Element("title"));
+            Assert.Equal("https://kommune247.example/5001/barnehage?culture=en", (string)english.Element("url"));
+            // Consumer no, subscription en, template en.
+            Assert.Null(Service("1201_" + T3).Element("english"));
         }
 
         [Fact]

@@ -27,6 +27,7 @@ INSERT INTO dbo.Consumer VALUES
 (3, 'Gamma kommune', 'gamma', 'no;en', NULL, 0),
 (4, 'Delta kommune', '4020', 'no;en', '402', 1);
 
+-- Columns: template, consumer, AvailableCultures, FromDate, ToDate.
 INSERT INTO dbo.Subscription VALUES
 ('11111111-0000-0000-0000-000000000001', 1, NULL, NULL, NULL),
 ('11111111-0000-0000-0000-000000000002', 1, 'en', localtimestamp - interval '1 day', localtimestamp + interval '1 day'),
