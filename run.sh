@@ -25,11 +25,15 @@ if [ "$(admin "SELECT 1 FROM pg_database WHERE datname = 'norlador'")" != 1 ]; t
     fi
 fi
 
+if [ "$MODE" = test ]; then
+    # A stray resx whose name only starts with the base name, listed after the real ones.
+    mkdir -p src/App_Data/old && cp tests/TemplateNamesOld.resx src/App_Data/old/
+fi
 MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 &
 HOST_PIDS=$!
 nginx -p "$PWD/" -c host/nginx.conf -g 'daemon off;' &
 HOST_PIDS="$HOST_PIDS $!"
-trap 'kill $HOST_PIDS 2>/dev/null' EXIT
+trap 'kill $HOST_PIDS 2>/dev/null; [ "$MODE" != test ] || rm -rf src/App_Data/old' EXIT
 
 # nginx answers 502 until fastcgi-mono-server4 listens.
 for i in $(seq 60); do

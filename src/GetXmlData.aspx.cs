@@ -20,6 +20,7 @@ namespace NorlaDor
     {
         private readonly ResourceManager _templateResourceManager;
         private static ILog _log = LogManager.GetLogger(typeof(GetXmlData).FullName);
+        private static readonly object _preloadLock = new object();
 
         public GetXmlData()
         {
@@ -73,12 +74,15 @@ namespace NorlaDor
         public string CreateXml()
         {
             // Lazily fills the application-wide keyword list on first use if Application_Start
-            // stored null; two concurrent first requests may both run Preload.
-            if (HttpContext.Current.Application["losEmneordCollection"] == null)
+            // stored null; the lock lets only one of two concurrent first requests run Preload.
+            lock (_preloadLock)
             {
-                DeserializeEdocsProvider provider = new DeserializeEdocsProvider();
-                provider.Preload(null);
-                HttpContext.Current.Application["losEmneordCollection"] = DeserializeEdocsProvider.LosEmneordCollection;
+                if (HttpContext.Current.Application["losEmneordCollection"] == null)
+                {
+                    DeserializeEdocsProvider provider = new DeserializeEdocsProvider();
+                    provider.Preload(null);
+                    HttpContext.Current.Application["losEmneordCollection"] = DeserializeEdocsProvider.LosEmneordCollection;
+                }
             }
 
             var losEmneordCollection = HttpContext.Current.Application["losEmneordCollection"] as List<KeyValuePair<string, string>>;
@@ -261,13 +265,15 @@ namespace NorlaDor
         }
 
         /// <summary>
-        /// Static and never reset to true, so after one failed validation every later run in the
-        /// process logs as not validated.
+        /// Per thread, and reset to true by each ValidateXML, so one failed validation does not
+        /// mark later or concurrent runs as not validated.
         /// </summary>
+        [ThreadStatic]
         private static bool isValid = true;
 
         private static void ValidateXML(string xml)
         {
+            isValid = true;
             try
             {
                 XmlTextReader textreader = new XmlTextReader(new StringReader(xml));

@@ -10,8 +10,8 @@ using Brevity;
 namespace NorlaDor
 {
     /// <summary>
-    /// Loads every "&lt;base&gt;*.resx" under the application directory into one resource set per
-    /// culture, and resolves keys up the culture parent chain.
+    /// Loads every "&lt;base&gt;.resx" and "&lt;base&gt;.&lt;culture&gt;.resx" under the application
+    /// directory into one resource set per culture, and resolves keys up the culture parent chain.
     /// </summary>
     public class ResourceManager
     {
@@ -50,6 +50,8 @@ namespace NorlaDor
                         RegexOptions.IgnoreCase);
 
                     var fileName = Path.GetFileName(file);
+                    if (!regex.IsMatch(fileName) && !string.Equals(fileName, $"{resourceBaseName}.resx", StringComparison.OrdinalIgnoreCase))
+                        continue;
                     var enumerator = regex.Matches(fileName).GetEnumerator();
 
                     var resource = new ResXResourceSet(file);
@@ -57,9 +59,9 @@ namespace NorlaDor
 
                     if (enumerator.MoveNext() && enumerator.Current != null)
                     {
-                        // "TemplateNames.en.resx" maps to culture "en"; a file with no culture
-                        // segment maps to invariant. A later file with the same culture overwrites
-                        // an earlier one.
+                        // "TemplateNames.en.resx" maps to culture "en"; "TemplateNames.resx" maps
+                        // to invariant, and other names are skipped. A later file with the same
+                        // culture overwrites an earlier one.
                         cultureInfo = new CultureInfo(((Match)enumerator.Current).Result("${culture}"));
                     }
 

@@ -65,6 +65,7 @@ namespace NorlaDor.Tests
         [Fact]
         public void Titles_come_from_short_name_then_form_id_then_database()
         {
+            // run.sh test adds src/App_Data/old/TemplateNamesOld.resx, which must not be read.
             Assert.Equal("Søknad om byggetillatelse", (string)Service("301_" + T1).Element("title"));
             Assert.Equal("Søknad om barnehageplass", (string)Service("301_" + T2).Element("title"));
             Assert.Equal("Renovasjon", (string)Service("1201_" + T3).Element("title"));
