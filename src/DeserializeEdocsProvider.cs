@@ -40,15 +40,15 @@ namespace NorlaDor
                 {
                     foreach (var template in templatesResponse.Templates)
                     {
-                        var templateRequest = CoreService.Default.GetEDocumentTemplate(template.ShortName, null);
+                        var templateResponse = CoreService.Default.GetEDocumentTemplate(template.ShortName, null);
 
-                        if (templateRequest.IsSuccess)
+                        if (templateResponse.IsSuccess)
                         {
                             try
                             {
                                 // A failure here is logged and skipped so one unreadable template
                                 // does not stop keywords being collected for the rest.
-                                var editDocument = BinaryDeserializer.Deserialize(templateRequest.eDocumentTemplate.VersionBinary);
+                                var editDocument = BinaryDeserializer.Deserialize(templateResponse.eDocumentTemplate.VersionBinary);
 
                                 if (editDocument != null && editDocument.DublinCoreMeta != null &&
                                     editDocument.DublinCoreMeta.LosSubject != null &&
@@ -72,7 +72,7 @@ namespace NorlaDor
                         }
                         else
                         {
-                            log.ErrorFormat("GetEDocumentTemplate-response failed: {0}", templateRequest.Message);
+                            log.ErrorFormat("GetEDocumentTemplate-response failed: {0}", templateResponse.Message);
                         }
                     }
                 }

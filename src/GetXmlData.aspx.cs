@@ -33,7 +33,7 @@ namespace NorlaDor
             // Column order matters: the code reads rows by position, 0 ConsumerName through 12
             // Kommunenr. The WHERE filter on Consumer drops rows the LEFT JOIN left without a
             // consumer.
-            var selectStatment = @"
+            var selectStatement = @"
 					SELECT
 						dbo.Consumer.Name AS ConsumerName, dbo.Consumer.Username AS ConsumerUsername,
 						dbo.Subscription.eDocumentTemplateID AS TemplateID, dbo.eDocumentTemplate.Name AS TemplateName, 
@@ -56,7 +56,7 @@ namespace NorlaDor
                 ConfigurationManager.ConnectionStrings["eDocumentConnectionString"].ConnectionString;
 
 
-            SqlDataSource1.SelectCommand = selectStatment;
+            SqlDataSource1.SelectCommand = selectStatement;
 
 
             string resultXml = CreateXml();
@@ -120,7 +120,7 @@ namespace NorlaDor
             // order.
             foreach (DataRow row in view.Table.Rows)
             {
-                if (GenerateXml(row))
+                if (IsSubscriptionCurrent(row))
                 {
                     string koNumberFromEDoc = string.Empty;
                     Int16 num;
@@ -173,10 +173,10 @@ namespace NorlaDor
                         var availableCulturesOnConsumer = ((row.ItemArray[7] != DBNull.Value)
                                                                  ? (string)row.ItemArray[7]
                                                                  : string.Empty);
-                        var availableCuturesOnSubscription = ((row.ItemArray[8] != DBNull.Value)
+                        var availableCulturesOnSubscription = ((row.ItemArray[8] != DBNull.Value)
                                                                      ? (string)row.ItemArray[8]
                                                                      : string.Empty);
-                        var availableCultureOnTemplate = ((row.ItemArray[9] != DBNull.Value)
+                        var availableCulturesOnTemplate = ((row.ItemArray[9] != DBNull.Value)
                                                                  ? (string)row.ItemArray[9]
                                                                  : string.Empty);
 
@@ -187,8 +187,8 @@ namespace NorlaDor
                         if (availableCulturesOnConsumer.Contains("en"))
                         {
 
-                            if (availableCuturesOnSubscription.Contains("en") ||
-                                availableCultureOnTemplate.Contains("en"))
+                            if (availableCulturesOnSubscription.Contains("en") ||
+                                availableCulturesOnTemplate.Contains("en"))
                             {
                                 var engTitle = _templateResourceManager.Get((string)row.ItemArray[4], new CultureInfo("en"), (string)row.ItemArray[5]);
                                 if (string.IsNullOrEmpty(engTitle))
@@ -237,16 +237,16 @@ namespace NorlaDor
         /// A row is included only when now lies within the optional FromDate..ToDate window, both
         /// ends inclusive; a null bound is open.
         /// </summary>
-        private static bool GenerateXml(DataRow row)
+        private static bool IsSubscriptionCurrent(DataRow row)
         {
             var addToDocument = true;
-            // Despite the name this is local time, compared directly with the stored dates.
-            var utcNow = DateTime.Now;
+            // Local time, compared directly with the stored dates.
+            var now = DateTime.Now;
 
             if (row.ItemArray[10] != DBNull.Value)
             {
                 var fromDate = (DateTime)row.ItemArray[10];
-                if (DateTime.Compare(utcNow, fromDate) < 0)
+                if (DateTime.Compare(now, fromDate) < 0)
                 {
                     addToDocument = false;
                 }
@@ -255,7 +255,7 @@ namespace NorlaDor
             if (row.ItemArray[11] != DBNull.Value)
             {
                 var toDate = (DateTime)row.ItemArray[11];
-                if (DateTime.Compare(utcNow, toDate) > 0)
+                if (DateTime.Compare(now, toDate) > 0)
                 {
                     addToDocument = false;
                 }

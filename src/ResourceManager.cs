@@ -85,9 +85,9 @@ namespace NorlaDor
                 var value = _resources[culture].GetString(key);
                 if (string.IsNullOrEmpty(value) && fallbackKeys != null && fallbackKeys.Length > 0)
                 {
-                    var fallbackKeysEmumerator = fallbackKeys.GetEnumerator();
-                    while (string.IsNullOrEmpty(value) && fallbackKeysEmumerator.MoveNext())
-                        value = _resources[culture].GetString((string)fallbackKeysEmumerator.Current);
+                    var fallbackKeysEnumerator = fallbackKeys.GetEnumerator();
+                    while (string.IsNullOrEmpty(value) && fallbackKeysEnumerator.MoveNext())
+                        value = _resources[culture].GetString((string)fallbackKeysEnumerator.Current);
                 }
 
                 // The invariant culture is its own parent, so recursion stops here to avoid
