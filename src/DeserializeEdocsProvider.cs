@@ -29,9 +29,9 @@ namespace NorlaDor
         public void Preload(string[] parameters)
         {
             log.DebugFormat("DeserializeEdocsProvider starting. ");
-                        // Replaced on every call, so a second Preload discards earlier results
-                        // rather than appending duplicates.
-                        LosEmneordCollection = new List<KeyValuePair<string, string>>();
+            // Replaced on every call, so a second Preload discards earlier results
+            // rather than appending duplicates.
+            LosEmneordCollection = new List<KeyValuePair<string, string>>();
             var templatesResponse = CoreService.Default.GetTemplates();
 
             if (templatesResponse.IsSuccess)

@@ -294,7 +294,7 @@ namespace NorlaDor
             }
             catch (Exception e)
             {
-                _log.Error(("Validate: " + e.Message));
+                _log.Error("Validate: " + e.Message);
             }
 
 
@@ -303,7 +303,7 @@ namespace NorlaDor
         public static void MyValidationEventHandler(object sender, ValidationEventArgs args)
         {
             isValid = false;
-            _log.Debug(("Validation event\n " + args.Message));
+            _log.Debug("Validation event\n " + args.Message);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace NorlaDor
 
             if (allFiles.Length > 0)
             {
-                _resources = new Dictionary<System.Globalization.CultureInfo, ResourceSet>();
+                _resources = new Dictionary<CultureInfo, ResourceSet>();
 
                 foreach (var file in allFiles)
                 {
